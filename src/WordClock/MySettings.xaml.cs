@@ -96,10 +96,8 @@ namespace WordClock
             window.CloseAnimation = animationClose;
             window.WindowSize = LayoutRoot.RenderSize;
             
-            if (TimeZones.TimeZoneInfoRetrieved == null)
-            {
-                TimeZones.TimeZoneInfoRetrieved += new TimeZones.TimeZoneInfoRetrievedHandler(TimeZoneInfoRetrieved);
-            }
+            // This page's handler replaces an earlier page's, so the completion reaches the open page.
+            TimeZones.TimeZoneInfoRetrieved = new TimeZones.TimeZoneInfoRetrievedHandler(TimeZoneInfoRetrieved);
 
             if(TimeZones.DownloadTimezonesAndRules())
             {

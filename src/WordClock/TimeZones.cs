@@ -112,11 +112,14 @@ namespace WordClock
             }
             catch
             {
-                MessageBox.Show("下载区数据库失败！请稍后再试!");
-                // Each failed call raises false on its own, so if both requests fail the handler
-                // runs twice.
+                // Only the first failed call reports, then the handler is let go, so a page hears of
+                // a failed download once even when both requests fail.
                 if (TimeZoneInfoRetrieved != null)
+                {
+                    MessageBox.Show("下载区数据库失败！请稍后再试!");
                     TimeZoneInfoRetrieved(false);
+                    TimeZoneInfoRetrieved = null;
+                }
             }
 
 
@@ -148,10 +151,12 @@ namespace WordClock
             }
             catch
             {
-
-                MessageBox.Show("下载区数据库失败！请稍后再试!");
                 if (TimeZoneInfoRetrieved != null)
+                {
+                    MessageBox.Show("下载区数据库失败！请稍后再试!");
                     TimeZoneInfoRetrieved(false);
+                    TimeZoneInfoRetrieved = null;
+                }
             }
 
         }

@@ -13,13 +13,13 @@ namespace WordClock
     public partial class Welcome : PhoneApplicationPage
     {      
         /// <summary>
-        /// Subscribes to the static TimeZones.TimeZoneInfoRetrieved field with "+=", so each new
-        /// Welcome page adds another handler that is never removed.
+        /// Sets the static TimeZones.TimeZoneInfoRetrieved field to this page's handler, replacing
+        /// the one of any earlier page.
         /// </summary>
         public Welcome()
         {
             InitializeComponent();
-            TimeZones.TimeZoneInfoRetrieved += new TimeZones.TimeZoneInfoRetrievedHandler(TimeZoneInfoRetrieved);
+            TimeZones.TimeZoneInfoRetrieved = new TimeZones.TimeZoneInfoRetrievedHandler(TimeZoneInfoRetrieved);
         }
 
         void TimeZoneInfoRetrieved(bool success)
