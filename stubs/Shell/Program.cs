@@ -20,7 +20,6 @@ namespace Shell
 
         public static int Main()
         {
-            Console.OutputEncoding = System.Text.Encoding.UTF8;
             Start();
             for (string line; (line = Console.ReadLine()) != null;)
             {

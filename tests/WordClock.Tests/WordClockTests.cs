@@ -129,6 +129,7 @@ namespace WordClock.Tests
             Assert.Equal(Visibility.Visible, Named<RadialGaugeRange>("radialRange1").Visibility);
             AssertClocks();
 
+            // The next start: no lists in memory and no server to reach.
             HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
             TimeZones.LstRules = null;
             Shell.Program.Start();
@@ -168,8 +169,15 @@ namespace WordClock.Tests
                 new TimeZones.WorldClockDayLightSavingRule { Id = 7, DateStart = new DateTime(now.Year, 1, 1), DateEnd = new DateTime(now.Year, 12, 31), TransitionStart = at(startHours), TransitionEnd = at(endHours), Delta = 60 }
             };
             Assert.Equal(delta, TimeZones.DayLightSavingDelta(new TimeZones.WorldClockTimeZoneInfo { Id = 7, DayLightSaving = true }));
-            Assert.Equal(0, TimeZones.DayLightSavingDelta(new TimeZones.WorldClockTimeZoneInfo { Id = 7, DayLightSaving = false }));
+            TimeZones.LstRules = null;
+        }
 
+        [Fact]
+        public void AZoneWithoutDaylightSavingOrWithoutRulesGetsNoDelta()
+        {
+            TimeZones.LstRules = new List<TimeZones.WorldClockDayLightSavingRule>();
+            Assert.Equal(0, TimeZones.DayLightSavingDelta(new TimeZones.WorldClockTimeZoneInfo { Id = 8, DayLightSaving = false }));
+            Assert.DoesNotContain("无效的夏令数据!", this.output.ToString());
             Assert.Equal(0, TimeZones.DayLightSavingDelta(new TimeZones.WorldClockTimeZoneInfo { Id = 8, DayLightSaving = true }));
             Assert.Contains("无效的夏令数据!", this.output.ToString());
             TimeZones.LstRules = null;

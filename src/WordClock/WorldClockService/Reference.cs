@@ -45,11 +45,11 @@ namespace WordClock.WorldClockService
     }
 
     // Result throws the call's error when it failed.
-    public class GetTimezoneStrCompletedEventArgs : AsyncCompletedEventArgs
+    public class StringCompletedEventArgs : AsyncCompletedEventArgs
     {
         readonly Task<string> task;
 
-        public GetTimezoneStrCompletedEventArgs(Task<string> task)
+        public StringCompletedEventArgs(Task<string> task)
             : base(task.Exception?.InnerException, false, null)
         {
             this.task = task;
@@ -65,23 +65,19 @@ namespace WordClock.WorldClockService
         }
     }
 
-    public class GetRulesStrCompletedEventArgs : AsyncCompletedEventArgs
+    public class GetTimezoneStrCompletedEventArgs : StringCompletedEventArgs
     {
-        readonly Task<string> task;
-
-        public GetRulesStrCompletedEventArgs(Task<string> task)
-            : base(task.Exception?.InnerException, false, null)
+        public GetTimezoneStrCompletedEventArgs(Task<string> task)
+            : base(task)
         {
-            this.task = task;
         }
+    }
 
-        public string Result
+    public class GetRulesStrCompletedEventArgs : StringCompletedEventArgs
+    {
+        public GetRulesStrCompletedEventArgs(Task<string> task)
+            : base(task)
         {
-            get
-            {
-                this.RaiseExceptionIfNecessary();
-                return this.task.Result;
-            }
         }
     }
 }
