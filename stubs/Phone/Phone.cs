@@ -53,7 +53,7 @@ namespace Microsoft.Phone.Controls
                         if (!failed.Handled) throw failed.Exception;
                         return;
                     }
-                    var page = (PhoneApplicationPage)Activator.CreateInstance(assembly.GetType(XDocument.Load(stream).Root.Attribute("{http://schemas.microsoft.com/winfx/2006/xaml}Class").Value));
+                    var page = (PhoneApplicationPage)Activator.CreateInstance(assembly.GetType(XDocument.Load(stream).Root.Attribute(Xaml.X + "Class").Value));
                     foreach (string pair in parts.Skip(1).SelectMany(q => q.Split('&')))
                     {
                         page.NavigationContext.QueryString[pair.Split('=')[0]] = Uri.UnescapeDataString(pair.Substring(pair.IndexOf('=') + 1));
