@@ -17,7 +17,7 @@ namespace WordClock
         public Help()
         {
             InitializeComponent();
-            // On a failed page load, shows the main help page instead.
+            // On a failed page load, shows the main help page instead, once.
             webBrowser.NavigationFailed += new NavigationFailedEventHandler(webBrowser_NavigationFailed);
 
 
@@ -25,6 +25,8 @@ namespace WordClock
 
         void webBrowser_NavigationFailed(object sender, NavigationFailedEventArgs e)
         {
+            // The main help page itself failed: there is nothing to fall back to.
+            if (this.page == "help_main.html") return;
             this.page = "help_main.html";
             webBrowser.Navigate(new Uri(Config.SiteAddress + this.page));
 

@@ -89,10 +89,10 @@ namespace WordClock
 
                 using (IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    // CreateFile overwrites any earlier timezones.xml, so a new download replaces
-                    // the old data.
-                    IsolatedStorageFileStream isf = appStorage.CreateFile("Data\\timezones.xml");
+                    // The result is read first, so a failed call leaves the stored file as it was;
+                    // CreateFile then overwrites any earlier timezones.xml with the new data.
                     byte[] content = System.Text.UTF8Encoding.UTF8.GetBytes(e.Result);
+                    IsolatedStorageFileStream isf = appStorage.CreateFile("Data\\timezones.xml");
                     isf.Write(content, 0, content.GetLength(0));
                     isf.Flush();
                     isf.Close();
@@ -133,8 +133,8 @@ namespace WordClock
 
                 using (IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    IsolatedStorageFileStream isf = appStorage.CreateFile("Data\\rules.xml");
                     byte[] content = System.Text.UTF8Encoding.UTF8.GetBytes(e.Result);
+                    IsolatedStorageFileStream isf = appStorage.CreateFile("Data\\rules.xml");
                     isf.Write(content, 0, content.GetLength(0));
                     isf.Flush();
                     isf.Close();

@@ -105,8 +105,7 @@ namespace WorldClock
                 if (!TryGetSetting<string>("Title1", out str))
                 {
 
-                    // With no stored title, the zone's ShortName is used; after a refresh this can
-                    // throw if the stored Id is no longer in the list.
+                    // With no stored title, the zone's ShortName is used.
                     return TimeZone1.ShortName;
                 }
                 return str;
@@ -174,7 +173,8 @@ namespace WorldClock
 
             if (defaultindex > TimeZones.LstTimeZones.Count - 1) defaultindex = TimeZones.LstTimeZones.Count - 1;
             int tz = -1;
-            if (TryGetSetting<int>(name, out tz) == false)
+            // A stored Id that the list lacks, such as the placeholder's -1, counts as none stored.
+            if (TryGetSetting<int>(name, out tz) == false || !TimeZones.LstTimeZones.Any(o => o.Id == tz))
             {
                 if (name == "TimeZone1")
                 {
@@ -211,7 +211,6 @@ namespace WorldClock
             else
             {
 
-                // Returns null when the stored Id is not in the current list.
                 TimeZones.WorldClockTimeZoneInfo objTimeZoneInfo = TimeZones.LstTimeZones.Where(o => o.Id == tz).FirstOrDefault();
 
                 return objTimeZoneInfo;

@@ -209,7 +209,17 @@ namespace WordClock.Tests
             TimeZones.LstTimeZones.Remove(sameOffset);
             Assert.Same(other, Config.TimeZone1);
 
+            // Saved with no data yet, the placeholder zone's Id -1 gives way to the default once the data is there.
+            TimeZones.LstTimeZones = null;
+            ClearData();
+            Shell.Program.Start();
+            Shell.Program.Execute("tap CancelButton");
+            Shell.Program.Execute("tap 设置");
+            Console.SetIn(new StringReader("ok"));
+            Shell.Program.Execute("back");
+
             StartWithDownload();
+            AssertClocks();
             Shell.Program.Execute("tap 设置");
             Assert.Same(Config.TimeZone2, Named<RadJumpList>("LstTime3").SelectedItem);
             Shell.Program.Execute("select LstTime3 Sydney");
@@ -246,6 +256,16 @@ namespace WordClock.Tests
                 Console.SetIn(new StringReader("cancel"));
                 Shell.Program.Execute("back");
             }
+
+            // A failed refresh keeps the stored data for the next start.
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
+            Shell.Program.Execute("tap 设置");
+            Shell.Program.Execute("tap 刷新");
+            RunUntil(() => !Named<RadWindow>("window").IsOpen);
+            TimeZones.LstTimeZones = null;
+            TimeZones.LstRules = null;
+            Shell.Program.Start();
+            AssertClocks();
         }
 
         [Fact]
@@ -261,6 +281,14 @@ namespace WordClock.Tests
             Frame.Navigate(new Uri("/Help.xaml?page=missing.html", UriKind.Relative));
             RunUntil(() => Named<WebBrowser>("webBrowser").Source != null);
             Assert.Equal(Config.SiteAddress + "help_main.html", Named<WebBrowser>("webBrowser").Source.ToString());
+
+            // With the site out of reach, the main help page fails once and is not tried again.
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
+            int failures = 0;
+            Named<WebBrowser>("webBrowser").NavigationFailed += (sender, e) => failures++;
+            Shell.Program.Execute("tap 刷新");
+            Dispatcher.Run(TimeSpan.FromMilliseconds(500));
+            Assert.Equal(1, failures);
         }
 
         [Fact]
