@@ -340,7 +340,7 @@ namespace WordClock
 
             DateTime timeofday = DateTime.Parse(transitiondatestring.Substring(transitiondatestring.IndexOf("T:") + 2, 8));
             // Only the hour is used, so minutes and seconds in the T: field are dropped.
-            dt = dt.AddHours((double)timeofday.Hour);
+            dt = dt.AddHours(timeofday.Hour);
 
             return dt;
         }

@@ -182,17 +182,17 @@ namespace WorldClock
 
                    // For the first zone only, picks a list entry whose offset in minutes matches
                    // the device standard offset, preferring the same display name.
-                   List<TimeZones.WorldClockTimeZoneInfo> l = TimeZones.LstTimeZones.Where(o => o.Offset == info.BaseUtcOffset.TotalMinutes).ToList();
-                    if (l.Count > 0)
+                   List<TimeZones.WorldClockTimeZoneInfo> sameOffset = TimeZones.LstTimeZones.Where(o => o.Offset == info.BaseUtcOffset.TotalMinutes).ToList();
+                    if (sameOffset.Count > 0)
                     {
-                        List<TimeZones.WorldClockTimeZoneInfo> l2 = l.Where(o => o.DisplayName == info.DisplayName).ToList();
-                        if (l2.Count() > 0)
+                        List<TimeZones.WorldClockTimeZoneInfo> sameName = sameOffset.Where(o => o.DisplayName == info.DisplayName).ToList();
+                        if (sameName.Count() > 0)
                         {
-                            return l2.First();
+                            return sameName.First();
                         }
                         else
                         {
-                            return l.First();
+                            return sameOffset.First();
 
                         }
                     }
@@ -211,9 +211,7 @@ namespace WorldClock
             else
             {
 
-                TimeZones.WorldClockTimeZoneInfo objTimeZoneInfo = TimeZones.LstTimeZones.Where(o => o.Id == tz).FirstOrDefault();
-
-                return objTimeZoneInfo;
+                return TimeZones.LstTimeZones.Where(o => o.Id == tz).FirstOrDefault();
 
             }
 
