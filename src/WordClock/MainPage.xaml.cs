@@ -92,11 +92,11 @@ namespace WordClock
             radialRange2.MinAngle = 90 - (timespan2 - timespan0) * 30;
             radialRange2.MaxAngle = 450 - (timespan2 - timespan0) * 30;
 
-            Double noontext = 12 - (timespan2 - timespan0);
-            middleNoonIndicator.Value = noontext > 12 ? noontext - 12 : noontext;
+            Double noon = 12 - (timespan2 - timespan0);
+            middleNoonIndicator.Value = noon > 12 ? noon - 12 : noon;
 
-            noontext = 12 - (timespan1 - timespan0);
-            innerNoonIndicator.Value = noontext > 12 ? noontext - 12 : noontext;
+            noon = 12 - (timespan1 - timespan0);
+            innerNoonIndicator.Value = noon > 12 ? noon - 12 : noon;
 
             if (!timer.IsEnabled)
                 timer.Start();
