@@ -1,4 +1,4 @@
-// Tests of WordClock's jobs: the app as the shell starts and drives it, with the server stand-in run in-process.
+// Tests of WordClock's pages and logic: the app as the shell starts and drives it, with the server stand-in run in-process.
 using System;
 using System.Collections.Generic;
 using System.IO;
